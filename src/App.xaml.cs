@@ -48,6 +48,8 @@ public partial class App : Application
     protected override async void OnStartup(StartupEventArgs e)
     {
         base.OnStartup(e);
+        // Until the main window exists, closing the sign-in dialog must not end the application.
+        ShutdownMode = ShutdownMode.OnExplicitShutdown;
 
         // Try the cached token first; verify it against /api/me.
         Token = LoadToken();
@@ -68,6 +70,8 @@ public partial class App : Application
             if (login.ShowDialog() != true) { Shutdown(); return; }
         }
 
-        new MainWindow().Show();
+        MainWindow = new MainWindow();
+        ShutdownMode = ShutdownMode.OnMainWindowClose;
+        MainWindow.Show();
     }
 }

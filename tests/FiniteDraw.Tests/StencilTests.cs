@@ -33,4 +33,12 @@ public class StencilTests
         }
         finally { CultureInfo.CurrentCulture = before; }
     }
+
+    [Fact]
+    public void InductorLeadStartsWhereTheCoilEnds()
+    {
+        // Three half-circle arcs 0.15w across from 0.2w end at 0.65w.
+        var svg = StencilLib.ShapeSvg("inductor", 100, 40, "#ffffff", "#334155");
+        Assert.Contains("0 M 65 20 H 100\"", svg);
+    }
 }

@@ -95,6 +95,7 @@ public sealed class ApiClient
     {
         using var c = H();
         var r = await c.PostAsync("api/diagrams", J(new JsonObject { ["title"] = title }));
+        r.EnsureSuccessStatusCode();
         var json = await r.Content.ReadAsStringAsync();
         return Parse(JsonDocument.Parse(json).RootElement);
     }
@@ -113,7 +114,7 @@ public sealed class ApiClient
         var nodes = new JsonArray();
         foreach (var n in d.nodes)
             nodes.Add(new JsonObject {
-                ["id"] = n.id, ["x"] = (int)n.x, ["y"] = (int)n.y, ["w"] = (int)n.w, ["h"] = (int)n.h,
+                ["id"] = n.id, ["x"] = (int)n.x, ["y"] = (int)n.y, ["w"] = (int)n.w, ["h"] = (int)n.h, ["rot"] = n.rot,
                 ["shape"] = n.shape, ["text"] = n.text, ["fill"] = n.fill, ["stroke"] = n.stroke,
                 ["fontSize"] = (int)n.fontSize, ["lineWidth"] = (int)n.lineWidth, ["dash"] = n.dash });
         var edges = new JsonArray();
@@ -121,14 +122,14 @@ public sealed class ApiClient
             edges.Add(new JsonObject {
                 ["id"] = e.id, ["from"] = e.from, ["to"] = e.to, ["label"] = e.label,
                 ["arrow"] = e.arrow, ["dash"] = e.dash, ["width"] = (int)e.width, ["color"] = e.color });
-        await c.PutAsync("api/diagrams/" + d.id, J(new JsonObject {
-            ["title"] = d.title, ["nodes"] = nodes, ["edges"] = edges }));
+        (await c.PutAsync("api/diagrams/" + d.id, J(new JsonObject {
+            ["title"] = d.title, ["nodes"] = nodes, ["edges"] = edges }))).EnsureSuccessStatusCode();
     }
 
     public async Task DeleteAsync(string id)
     {
         using var c = H();
-        await c.DeleteAsync("api/diagrams/" + id);
+        (await c.DeleteAsync("api/diagrams/" + id)).EnsureSuccessStatusCode();
     }
 
     public async Task<byte[]> ExportVsdxAsync(string id)
@@ -155,7 +156,7 @@ public sealed class ApiClient
     {
         using var c = H();
         // A null content posts an empty body. The diagram id in the path is the only input.
-        await c.PostAsync("api/diagrams/drive/save/" + id, null);
+        (await c.PostAsync("api/diagrams/drive/save/" + id, null)).EnsureSuccessStatusCode();
     }
     public async Task<(string id, string title)> DriveImportAsync(string fileId)
     {
@@ -201,7 +202,7 @@ public sealed class ApiClient
             foreach (var n in ns.EnumerateArray())
                 d.nodes.Add(new Node {
                     id = Str(n, "id", Guid.NewGuid().ToString("N")[..8]),
-                    x = Dbl(n, "x"), y = Dbl(n, "y"), w = Dbl(n, "w", 120), h = Dbl(n, "h", 64),
+                    x = Dbl(n, "x"), y = Dbl(n, "y"), w = Dbl(n, "w", 120), h = Dbl(n, "h", 64), rot = Dbl(n, "rot"),
                     shape = Str(n, "shape", "rect"), text = Str(n, "text", ""),
                     fill = Str(n, "fill", "#ffffff"), stroke = Str(n, "stroke", "#334155"),
                     fontSize = Dbl(n, "fontSize", 14), lineWidth = Dbl(n, "lineWidth", 2),

@@ -44,7 +44,7 @@ public sealed class ApiClient
         try
         {
             using var c = H();
-            var json = await c.GetStringAsync("api/updates?client=wpf&app=draw");
+            var json = await c.GetStringAsync("api/updates?client=wpf&app=" + App.AppSlug);
             var doc = JsonDocument.Parse(json);
             // A missing "version" throws KeyNotFoundException, which is caught, so the result is
             // null.

@@ -236,13 +236,12 @@ namespace FiniteDraw
                 {
                     var ks = new System.Text.StringBuilder();
                     ks.Append(FormattableString.Invariant($"<rect x=\"{w * 0.06}\" y=\"{h * 0.25}\" width=\"{w * 0.88}\" height=\"{h * 0.5}\" rx=\"4\" fill=\"{fill}\" stroke=\"{stroke}\" stroke-width=\"{sw}\"/>"));
-                    // Three rows of nine keys, 0.086w apart: c counts rows and r2 counts columns.
-                    // The last key spans 0.798w to 0.848w.
-                    for (int c = 0; c < 3; c++)
+                    // Three rows of nine keys, 0.086w apart. The last key spans 0.798w to 0.848w.
+                    for (int row = 0; row < 3; row++)
                     {
-                        for (int r2 = 0; r2 < 9; r2++)
+                        for (int col = 0; col < 9; col++)
                         {
-                            ks.Append(FormattableString.Invariant($"<rect x=\"{w * (0.11 + r2 * 0.086)}\" y=\"{h * (0.32 + c * 0.13)}\" width=\"{w * 0.05}\" height=\"{h * 0.08}\" fill=\"none\" stroke=\"{stroke}\" stroke-width=\"1\"/>"));
+                            ks.Append(FormattableString.Invariant($"<rect x=\"{w * (0.11 + col * 0.086)}\" y=\"{h * (0.32 + row * 0.13)}\" width=\"{w * 0.05}\" height=\"{h * 0.08}\" fill=\"none\" stroke=\"{stroke}\" stroke-width=\"1\"/>"));
                         }
                     }
                     return ks.ToString();

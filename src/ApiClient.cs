@@ -13,9 +13,9 @@ public sealed class ApiClient
     public sealed record UpdateManifest(string version, string notes);
 
     /// <summary>
-    /// Every method disposes the client it gets, so H() must return one the caller may dispose.
+    /// Every method disposes the client it gets, so Http() must return one the caller may dispose.
     /// </summary>
-    private HttpClient H() => App.Http();
+    private HttpClient Http() => App.Http();
 
     /// <summary>Current user from /api/me (identity + plan). Null when signed out / unreachable.</summary>
     public async Task<MeInfo?> MeAsync()
@@ -24,7 +24,7 @@ public sealed class ApiClient
         // on it) or malformed JSON. Callers cannot tell signed out from unreachable.
         try
         {
-            using var c = H();
+            using var c = Http();
             var root = JsonDocument.Parse(await c.GetStringAsync("api/me")).RootElement;
             // A missing "user" leaves u as default, whose ValueKind is Undefined; calling
             // TryGetProperty on it would throw, so each read checks for Object first.
@@ -43,7 +43,7 @@ public sealed class ApiClient
     {
         try
         {
-            using var c = H();
+            using var c = Http();
             var json = await c.GetStringAsync("api/updates?client=wpf&app=" + App.AppSlug);
             var doc = JsonDocument.Parse(json);
             // A missing "version" throws KeyNotFoundException, which is caught, so the result is
@@ -81,7 +81,7 @@ public sealed class ApiClient
 
     public async Task<List<DiagramMeta>> ListAsync()
     {
-        using var c = H();
+        using var c = Http();
         var doc = JsonDocument.Parse(await c.GetStringAsync("api/diagrams"));
         var list = new List<DiagramMeta>();
         // Unlike MeAsync, errors here reach the caller. That includes a missing "diagrams" key,
@@ -93,8 +93,8 @@ public sealed class ApiClient
 
     public async Task<Diagram> CreateAsync(string title)
     {
-        using var c = H();
-        var r = await c.PostAsync("api/diagrams", J(new JsonObject { ["title"] = title }));
+        using var c = Http();
+        var r = await c.PostAsync("api/diagrams", JsonBody(new JsonObject { ["title"] = title }));
         r.EnsureSuccessStatusCode();
         var json = await r.Content.ReadAsStringAsync();
         return Parse(JsonDocument.Parse(json).RootElement);
@@ -102,7 +102,7 @@ public sealed class ApiClient
 
     public async Task<Diagram> GetAsync(string id)
     {
-        using var c = H();
+        using var c = Http();
         var json = await c.GetStringAsync("api/diagrams/" + id);
         return Parse(JsonDocument.Parse(json).RootElement);
     }
@@ -110,7 +110,7 @@ public sealed class ApiClient
     /// <summary>Full save — diagrams are modest, so replace-all simplicity beats diffing.</summary>
     public async Task SaveAsync(Diagram d)
     {
-        using var c = H();
+        using var c = Http();
         var nodes = new JsonArray();
         foreach (var n in d.nodes)
             nodes.Add(new JsonObject {
@@ -122,26 +122,26 @@ public sealed class ApiClient
             edges.Add(new JsonObject {
                 ["id"] = e.id, ["from"] = e.from, ["to"] = e.to, ["label"] = e.label,
                 ["arrow"] = e.arrow, ["dash"] = e.dash, ["width"] = (int)e.width, ["color"] = e.color });
-        (await c.PutAsync("api/diagrams/" + d.id, J(new JsonObject {
+        (await c.PutAsync("api/diagrams/" + d.id, JsonBody(new JsonObject {
             ["title"] = d.title, ["nodes"] = nodes, ["edges"] = edges }))).EnsureSuccessStatusCode();
     }
 
     public async Task DeleteAsync(string id)
     {
-        using var c = H();
+        using var c = Http();
         (await c.DeleteAsync("api/diagrams/" + id)).EnsureSuccessStatusCode();
     }
 
     public async Task<byte[]> ExportVsdxAsync(string id)
     {
-        using var c = H();
+        using var c = Http();
         return await c.GetByteArrayAsync("api/diagrams/" + id + "/export.vsdx");
     }
 
     // --- Google Drive ---
     public async Task<List<(string id, string title)>> DriveFilesAsync()
     {
-        using var c = H();
+        using var c = Http();
         var json = await c.GetStringAsync("api/diagrams/drive/files");
         var root = JsonDocument.Parse(json).RootElement;
         var list = new List<(string, string)>();
@@ -154,14 +154,14 @@ public sealed class ApiClient
     }
     public async Task DriveSaveAsync(string id)
     {
-        using var c = H();
+        using var c = Http();
         // A null content posts an empty body. The diagram id in the path is the only input.
         (await c.PostAsync("api/diagrams/drive/save/" + id, null)).EnsureSuccessStatusCode();
     }
     public async Task<(string id, string title)> DriveImportAsync(string fileId)
     {
-        using var c = H();
-        var r = await c.PostAsync("api/diagrams/drive/import", J(new JsonObject { ["file_id"] = fileId }));
+        using var c = Http();
+        var r = await c.PostAsync("api/diagrams/drive/import", JsonBody(new JsonObject { ["file_id"] = fileId }));
         var root = JsonDocument.Parse(await r.Content.ReadAsStringAsync()).RootElement;
         return (root.GetProperty("id").GetString()!, Str(root, "title", "Imported"));
     }
@@ -169,7 +169,7 @@ public sealed class ApiClient
     /// <summary>Import a local Visio file into a NEW diagram.</summary>
     public async Task<(string id, string title)> ImportVsdxAsync(string filePath)
     {
-        using var c = H();
+        using var c = Http();
         using var form = new MultipartFormDataContent();
         // The whole file is loaded into memory before upload.
         var bytes = await File.ReadAllBytesAsync(filePath);
@@ -188,7 +188,7 @@ public sealed class ApiClient
     /// <summary>
     /// All JSON bodies are sent as UTF-8 with content type application/json.
     /// </summary>
-    private static StringContent J(JsonObject o) =>
+    private static StringContent JsonBody(JsonObject o) =>
         new(o.ToJsonString(), Encoding.UTF8, "application/json");
 
     /// <summary>

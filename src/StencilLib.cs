@@ -462,7 +462,7 @@ namespace FiniteDraw
         /// ox and oy offset the whole fragment on the canvas. strokeScale multiplies every stroke
         /// width, and dash is used for elements that have no dasharray of their own.
         /// </summary>
-        public static void Render(Canvas canvas, string svgFragment, double ox, double oy, double strokeScale = 1, System.Windows.Media.DoubleCollection dash = null)
+        public static void Render(Canvas canvas, string svgFragment, double ox, double oy, double strokeScale = 1, DoubleCollection dash = null)
         {
             var doc = new XmlDocument();
             // ShapeSvg returns several sibling elements with no single root, and XmlDocument needs
@@ -496,7 +496,7 @@ namespace FiniteDraw
         /// </summary>
         static void Place(FrameworkElement fe, double x, double y, Canvas c, double ox, double oy) { Canvas.SetLeft(fe, ox + x); Canvas.SetTop(fe, oy + y); c.Children.Add(fe); }
 
-        static void ApplyShapeAttrs(System.Windows.Shapes.Shape sh, XmlElement e, Canvas cv, double ss, System.Windows.Media.DoubleCollection dash)
+        static void ApplyShapeAttrs(System.Windows.Shapes.Shape sh, XmlElement e, Canvas cv, double ss, DoubleCollection dash)
         {
             sh.Fill = Fill(e);
             var st = Stroke(e);
@@ -511,12 +511,12 @@ namespace FiniteDraw
                 // width. For "6 4" at width 2 the array becomes 3 and 2. The 0.5 floor stops a
                 // zero width from dividing by zero.
                 double w = Math.Max(SW(e, ss), 0.5);
-                sh.StrokeDashArray = new System.Windows.Media.DoubleCollection(da.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(s => double.Parse(s, Inv) / w));
+                sh.StrokeDashArray = new DoubleCollection(da.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(s => double.Parse(s, Inv) / w));
             }
             else if (dash != null && st != null) sh.StrokeDashArray = dash;
         }
 
-        static void RenderEl(Canvas c, XmlElement el, double ox, double oy, double ss, System.Windows.Media.DoubleCollection dash)
+        static void RenderEl(Canvas c, XmlElement el, double ox, double oy, double ss, DoubleCollection dash)
         {
             // Elements with any other name render nothing and raise no error.
             switch (el.LocalName)
@@ -548,21 +548,21 @@ namespace FiniteDraw
                     Place(ln, 0, 0, c, ox, oy); break;
                 case "polygon":
                     // After commas become spaces, the values are read as alternating x and y.
-                    var pg = new System.Windows.Shapes.Polygon { Points = System.Windows.Media.PointCollection.Parse(el.GetAttribute("points").Replace(",", " ")) };
+                    var pg = new System.Windows.Shapes.Polygon { Points = PointCollection.Parse(el.GetAttribute("points").Replace(",", " ")) };
                     ApplyShapeAttrs(pg, el, c, ss, dash); Place(pg, 0, 0, c, ox, oy); break;
                 case "polyline":
-                    var pl = new System.Windows.Shapes.Polyline { Points = System.Windows.Media.PointCollection.Parse(el.GetAttribute("points").Replace(",", " ")) };
+                    var pl = new System.Windows.Shapes.Polyline { Points = PointCollection.Parse(el.GetAttribute("points").Replace(",", " ")) };
                     pl.Fill = null; pl.Stroke = Stroke(el) ?? Brushes.Black; pl.StrokeThickness = SW(el, ss); Place(pl, 0, 0, c, ox, oy); break;
                 case "path":
                     // Geometry.Parse reads the same path mini-language that ShapeSvg writes,
                     // including relative commands, arcs and quadratic curves.
-                    var p = new System.Windows.Shapes.Path { Data = System.Windows.Media.Geometry.Parse(el.GetAttribute("d")) };
+                    var p = new System.Windows.Shapes.Path { Data = Geometry.Parse(el.GetAttribute("d")) };
                     ApplyShapeAttrs(p, el, c, ss, dash); Place(p, 0, 0, c, ox, oy); break;
                 case "text":
                     double fs = D(el, "font-size", 12);
                     // The stroke colour comes first, then the fill. The text elements in ShapeSvg
                     // set only fill, so in practice the fill colour is used.
-                    var tb = new System.Windows.Controls.TextBlock { Text = el.InnerText, FontSize = fs, Foreground = Stroke(el) ?? Fill(el) ?? Brushes.Black };
+                    var tb = new TextBlock { Text = el.InnerText, FontSize = fs, Foreground = Stroke(el) ?? Fill(el) ?? Brushes.Black };
                     // The block is measured with unbounded space to get its natural width before
                     // it is placed. A middle anchor then shifts it left by half that width.
                     tb.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
